@@ -13,4 +13,22 @@ namespace ps3tmapiInterface
     }
 
     public delegate void ConnectStatusEventHandler(object sender, ConnectStatusEventArgs e);
+
+    public class ConnectStatusEventArgs : System.EventArgs
+    {
+        private ConnectStatus m_status;
+
+        public ConnectStatusEventArgs(ConnectStatus status)
+        {
+            m_status = status;
+        }
+
+        public ConnectStatus Status
+        {
+            get
+            {
+                return m_status;
+            }
+        }
+    }
 }

@@ -32,4 +32,66 @@ namespace ps3tmapiInterface
     }
 
     public delegate void DebugEventEventHandler(object sender, DebugEventEventArgs e);
+
+    public class DebugEventEventArgs : System.EventArgs
+    {
+        private DebugEvent m_event;
+
+        private uint m_exitCode;
+
+        private uint m_threadId;
+
+        private uint m_hardwareThreadId;
+
+        private uint m_threadGroupId;
+
+        public DebugEventEventArgs(DebugEvent event_def, uint exitCode, uint threadId, uint hardwareThreadId, uint threadGroupId)
+        {
+            m_event = event_def;
+            m_exitCode = exitCode;
+            m_threadId = threadId;
+            m_hardwareThreadId = hardwareThreadId;
+            m_threadGroupId = threadGroupId;
+        }
+
+        public DebugEvent Event
+        {
+            get
+            {
+                return m_event;
+            }
+        }
+
+        public uint ExitCode
+        {
+            get
+            {
+                return m_exitCode;
+            }
+        }
+
+        public uint ThreadId
+        {
+            get
+            {
+                return m_threadId;
+            }
+        }
+
+        public uint HardwareThreadId
+        {
+            get
+            {
+                return m_hardwareThreadId;
+            }
+        }
+
+        public uint ThreadGroupId
+        {
+            get
+            {
+                return m_threadGroupId;
+            }
+        }
+    }
 }

@@ -248,6 +248,9 @@ namespace ps3tmapiInterface
         public PS3Target()
         {
             m_errorDumpText = new Queue<string>();
+            m_errorDumpTimer = new System.Timers.Timer(1000);
+            m_errorDumpTimer.AutoReset = false;
+            m_errorDumpTimer.Elapsed += new System.Timers.ElapsedEventHandler(errorDumpTimer_Elapsed);
         }
 
         /// <summary>
