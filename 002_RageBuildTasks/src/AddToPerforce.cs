@@ -37,6 +37,7 @@ namespace RageBuildTasks
         public ITaskItem[] Filenames
         {
             get { return (m_filenames); }
+            set { m_filenames = value; }
         }
 
         public String LocalDirectory
