@@ -125,7 +125,11 @@ namespace ps3tmapiInterface
             OnDebugEvent(debugEvent, exitCode, threadId, hardwareThreadId, threadGroupId);
             if ((debugEvent >= ps3tmapiInterface.DebugEvent.PPU_EXP_TRAP) && (debugEvent <= ps3tmapiInterface.DebugEvent.PPU_EXP_DABR_MATCH))
             {
-                m_originalOutputTTY = OutputTTY;
+                // A second exception during a dump keeps the setting saved by the first.
+                if (!m_errorDumpTimer.Enabled)
+                {
+                    m_originalOutputTTY = OutputTTY;
+                }
                 OutputTTY = false;
                 m_errorDumpText.Enqueue(String.Format("Unhandled {0} on thread 0x{1:X}.", debugEvent, threadId));
                 m_errorDumpTimer.Start();
