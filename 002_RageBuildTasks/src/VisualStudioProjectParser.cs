@@ -58,7 +58,15 @@ namespace RageBuildTasks
             // VC project files are usually encoded in Windows-1252.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             XmlDocument document = new XmlDocument();
-            document.Load(projectFilename);
+            try
+            {
+                document.Load(projectFilename);
+            }
+            catch (Exception e)
+            {
+                obStatus = new rageStatus(e.Message);
+                return null;
+            }
 
             foreach (XmlElement configurationElement in document.SelectNodes("/VisualStudioProject/Configurations/Configuration"))
             {
