@@ -41,7 +41,7 @@ namespace Tests
         [Fact]
         public void AddToPerforceOpensListedAndMatchingFilesAndSkipsDepotFiles()
         {
-            string listed = WriteFile("listed.bin");
+            string listed = WriteFile("listed (1).bin");
             string inDepot = WriteFile("src/depot.txt");
             string matched = WriteFile("src/sub/new.txt");
             WriteFile("src/other.cs");
@@ -50,7 +50,8 @@ namespace Tests
             FakeBuildEngine engine = new FakeBuildEngine();
             AddToPerforce task = new AddToPerforce();
             task.BuildEngine = engine;
-            task.Filenames = new ITaskItem[] { new TaskItem(listed) };
+            // MSBuild hands on a file matched by an item wildcard in its escaped form.
+            task.Filenames = new ITaskItem[] { new TaskItem(listed.Replace("(", "%28").Replace(")", "%29")) };
             task.LocalDirectory = Path.Combine(m_folder, "src");
             task.FilePatterns = new ITaskItem[] { new TaskItem("*.txt") };
 

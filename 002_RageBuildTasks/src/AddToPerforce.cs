@@ -75,7 +75,7 @@ namespace RageBuildTasks
             {
                 foreach ( ITaskItem file in Filenames )
                 {
-                    filenames.Add( file.ToString() );
+                    filenames.Add( file.ItemSpec );
                 }
             }
 
