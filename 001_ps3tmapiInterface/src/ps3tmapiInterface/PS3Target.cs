@@ -40,15 +40,14 @@ namespace ps3tmapiInterface
             }
         }
 
-        protected void raise_ConnectError(object value0, MessageEventArgs value1)
+        protected void raise_ConnectError(object sender, MessageEventArgs e)
         {
             // The field is copied to a local first. A handler removed on another thread between
             // the null check and the call cannot leave a null delegate to invoke.
-            MessageEventHandler loc = null;
-            loc = this.ConnectErrorEvent;
-            if (loc != null)
+            MessageEventHandler handler = this.ConnectErrorEvent;
+            if (handler != null)
             {
-                loc(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -66,13 +65,12 @@ namespace ps3tmapiInterface
             }
         }
 
-        protected void raise_ConnectInfo(object value0, MessageEventArgs value1)
+        protected void raise_ConnectInfo(object sender, MessageEventArgs e)
         {
-            MessageEventHandler loc = null;
-            loc = this.ConnectInfoEvent;
-            if (loc != null)
+            MessageEventHandler handler = this.ConnectInfoEvent;
+            if (handler != null)
             {
-                loc(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -90,13 +88,12 @@ namespace ps3tmapiInterface
             }
         }
 
-        protected void raise_ConnectStatus(object value0, ConnectStatusEventArgs value1)
+        protected void raise_ConnectStatus(object sender, ConnectStatusEventArgs e)
         {
-            ConnectStatusEventHandler loc = null;
-            loc = this.ConnectStatusEvent;
-            if (loc != null)
+            ConnectStatusEventHandler handler = this.ConnectStatusEvent;
+            if (handler != null)
             {
-                loc(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -114,13 +111,12 @@ namespace ps3tmapiInterface
             }
         }
 
-        protected void raise_DebugEvent(object value0, DebugEventEventArgs value1)
+        protected void raise_DebugEvent(object sender, DebugEventEventArgs e)
         {
-            DebugEventEventHandler loc = null;
-            loc = this.DebugEventEvent;
-            if (loc != null)
+            DebugEventEventHandler handler = this.DebugEventEvent;
+            if (handler != null)
             {
-                loc(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -138,13 +134,12 @@ namespace ps3tmapiInterface
             }
         }
 
-        protected void raise_TargetEvent(object value0, TargetEventEventArgs value1)
+        protected void raise_TargetEvent(object sender, TargetEventEventArgs e)
         {
-            TargetEventEventHandler loc = null;
-            loc = this.TargetEventEvent;
-            if (loc != null)
+            TargetEventEventHandler handler = this.TargetEventEvent;
+            if (handler != null)
             {
-                loc(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -162,13 +157,12 @@ namespace ps3tmapiInterface
             }
         }
 
-        protected void raise_TTY(object value0, MessageEventArgs value1)
+        protected void raise_TTY(object sender, MessageEventArgs e)
         {
-            MessageEventHandler loc = null;
-            loc = this.TTYEvent;
-            if (loc != null)
+            MessageEventHandler handler = this.TTYEvent;
+            if (handler != null)
             {
-                loc(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -186,13 +180,12 @@ namespace ps3tmapiInterface
             }
         }
 
-        protected void raise_UnhandledCrash(object value0, MessageEventArgs value1)
+        protected void raise_UnhandledCrash(object sender, MessageEventArgs e)
         {
-            MessageEventHandler loc = null;
-            loc = this.UnhandledCrashEvent;
-            if (loc != null)
+            MessageEventHandler handler = this.UnhandledCrashEvent;
+            if (handler != null)
             {
-                loc(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -210,13 +203,12 @@ namespace ps3tmapiInterface
             }
         }
 
-        protected void raise_UnitStatus(object value0, UnitStatusEventArgs value1)
+        protected void raise_UnitStatus(object sender, UnitStatusEventArgs e)
         {
-            UnitStatusEventHandler loc = null;
-            loc = this.UnitStatusEvent;
-            if (loc != null)
+            UnitStatusEventHandler handler = this.UnitStatusEvent;
+            if (handler != null)
             {
-                loc(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -340,7 +332,7 @@ namespace ps3tmapiInterface
                     UnitDelete(m_targetHandle);
                     // The handle is passed as the unit number; a handle of 3 is reported as unit
                     // 3.
-                    OnUnitStatus(ps3tmapiInterface.UnitStatus.NOT_CONNECTED, ((uint)(m_targetHandle)));
+                    OnUnitStatus(ps3tmapiInterface.UnitStatus.NOT_CONNECTED, (uint)m_targetHandle);
                     TMAPI_UnregisterEvents(m_targetHandle);
                     OnConnectStatus(ps3tmapiInterface.ConnectStatus.NOT_CONNECTED);
                     m_targetHandle = -1;

@@ -41,7 +41,7 @@ namespace ps3tmapiInterface
             TargetManager.RegisterEvents(handle, TTYCallback, TargetEventCallback, DebugEventCallback);
             OnConnectInfo(String.Format("Connected to {0}.", name));
             OnConnectStatus(ps3tmapiInterface.ConnectStatus.CONNECTED);
-            OnUnitStatus(ps3tmapiInterface.UnitStatus.CONNECTED, ((uint)(handle)));
+            OnUnitStatus(ps3tmapiInterface.UnitStatus.CONNECTED, (uint)handle);
             return true;
         }
 
